@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using MelrerexLicenseCore;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
@@ -47,7 +48,7 @@ namespace RenlaVan
         {
             TxtOverlayDeviceId.Text = MelrerexLicense.GetDeviceId();
             TxtLicenseCenterDeviceId.Text = MelrerexLicense.GetDeviceId();
-            MainContentGrid.IsEnabled = true;
+            MainContentGrid.IsEnabled = false;
 
             // Usability is checked against the suite name, while trials and activations are
             // written under AppName.
@@ -234,6 +235,9 @@ namespace RenlaVan
                 VideoPlayer.Position = TimeSpan.FromSeconds(TimeSlider.Value);
             }
         }
+
+        private void TimeSlider_DragStarted(object sender, DragStartedEventArgs e) => _isSliderDragging = true;
+        private void TimeSlider_DragCompleted(object sender, DragCompletedEventArgs e) => _isSliderDragging = false;
 
         private void UpdateProgressText()
         {
