@@ -247,8 +247,9 @@ namespace RenlaVan
             // drag.
             var cur = TimeSpan.FromSeconds(TimeSlider.Value);
             var tot = TimeSpan.FromSeconds(TimeSlider.Maximum);
-            // mm:ss wraps after 59 minutes, so a 75-minute position shows as 15:00.
-            TxtTimeProgress.Text = $"{cur:mm\\:ss} / {tot:mm\\:ss}";
+            // Hours are shown once the video is an hour or longer, so 75 minutes shows as 1:15:00.
+            string format = tot.TotalHours >= 1 ? @"h\:mm\:ss" : @"mm\:ss";
+            TxtTimeProgress.Text = $"{cur.ToString(format)} / {tot.ToString(format)}";
         }
 
         private void Window_Drop(object sender, DragEventArgs e)

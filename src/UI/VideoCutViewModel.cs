@@ -349,10 +349,9 @@ namespace RenlaVan.UI
                 // Henüz video seçili değilse, ilk video dosyasını otomatik seç
                 if (string.IsNullOrEmpty(SelectedVideo))
                 {
-                    // Only the .mp3 and .wav endings are skipped, and EndsWith here is
-                    // case-sensitive. A .m4a file or an upper-case ".MP3" can therefore become the
-                    // selected video. The result is null when the pool has no candidate.
-                    SelectedVideo = ImportedMedias.FirstOrDefault(f => !f.EndsWith(".mp3") && !f.EndsWith(".wav"));
+                    // The .mp3, .wav and .m4a endings are skipped in any letter case. The result is
+                    // null when the pool has no candidate.
+                    SelectedVideo = ImportedMedias.FirstOrDefault(f => Path.GetExtension(f).ToLowerInvariant() is not (".mp3" or ".wav" or ".m4a"));
                 }
             }
         }
@@ -364,8 +363,8 @@ namespace RenlaVan.UI
             {
                 ImportedMedias.Add(filePath);
                 
-                // Henüz video seçili değilse ve sürüklenen dosya mp3/wav değilse
-                if (string.IsNullOrEmpty(SelectedVideo) && !filePath.EndsWith(".mp3") && !filePath.EndsWith(".wav"))
+                // Henüz video seçili değilse ve sürüklenen dosya mp3/wav/m4a değilse
+                if (string.IsNullOrEmpty(SelectedVideo) && Path.GetExtension(filePath).ToLowerInvariant() is not (".mp3" or ".wav" or ".m4a"))
                 {
                     SelectedVideo = filePath;
                 }
@@ -382,7 +381,7 @@ namespace RenlaVan.UI
                 // and duration.
                 if (SelectedVideo == file)
                 {
-                    SelectedVideo = ImportedMedias.FirstOrDefault(f => !f.EndsWith(".mp3") && !f.EndsWith(".wav"));
+                    SelectedVideo = ImportedMedias.FirstOrDefault(f => Path.GetExtension(f).ToLowerInvariant() is not (".mp3" or ".wav" or ".m4a"));
                 }
             }
         }
@@ -431,7 +430,7 @@ namespace RenlaVan.UI
         /// <summary>
         /// Every render command runs through here. The empty check is what makes the SelectedVideo!
         /// uses in the job methods hold. The finally block always clears the busy flag and
-        /// progress, whether the job succeeded or threw.
+        /// progress, whether the job succeeded or threw; the error status stays until the next job.
         /// </summary>
         private async Task ExecuteAsync(Func<Task> action)
         {
@@ -450,6 +449,7 @@ namespace RenlaVan.UI
                 // Validation failures inside a job are thrown as InvalidOperationException, so
                 // they surface in the same error box as FFmpeg failures.
                 await action();
+                StatusText = "Hazır";
             }
             catch (Exception ex)
             {
@@ -460,7 +460,6 @@ namespace RenlaVan.UI
             {
                 IsRendering = false;
                 RenderProgress = 0;
-                StatusText = "Hazır";
             }
         }
 
@@ -499,10 +498,10 @@ namespace RenlaVan.UI
             string output = GetOutputPath("kırpılmış");
             StatusText = "Video kesiliyor...";
             
-            // The start goes through as typed, but the length is re-formatted as hh:mm:ss. For
-            // example, 00:00:10 to 00:00:25 sends a length of 00:00:15. Fractions of a second are
-            // dropped, so a 1.5 s span is sent as 00:00:01.
-            await _ffmpeg.TrimVideoAsync(SelectedVideo!, output, TrimStart, duration.ToString(@"hh\:mm\:ss"), true);
+            // The start goes through as typed, but the length is re-formatted as hh:mm:ss.fff. For
+            // example, 00:00:10 to 00:00:25 sends a length of 00:00:15.000, and a 1.5 s span is sent
+            // as 00:00:01.500.
+            await _ffmpeg.TrimVideoAsync(SelectedVideo!, output, TrimStart, duration.ToString(@"hh\:mm\:ss\.fff"), true);
             
             MessageBox.Show($"Video başarıyla kesildi ve kaydedildi:\n{output}", "İşlem Başarılı", MessageBoxButton.OK, MessageBoxImage.Information);
         }
