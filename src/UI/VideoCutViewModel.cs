@@ -351,7 +351,7 @@ namespace RenlaVan.UI
                 {
                     // The .mp3, .wav and .m4a endings are skipped in any letter case. The result is
                     // null when the pool has no candidate.
-                    SelectedVideo = ImportedMedias.FirstOrDefault(f => Path.GetExtension(f).ToLowerInvariant() is not (".mp3" or ".wav" or ".m4a"));
+                    SelectedVideo = ImportedMedias.FirstOrDefault(f => !IsAudioFile(f));
                 }
             }
         }
@@ -364,7 +364,7 @@ namespace RenlaVan.UI
                 ImportedMedias.Add(filePath);
                 
                 // Henüz video seçili değilse ve sürüklenen dosya mp3/wav/m4a değilse
-                if (string.IsNullOrEmpty(SelectedVideo) && Path.GetExtension(filePath).ToLowerInvariant() is not (".mp3" or ".wav" or ".m4a"))
+                if (string.IsNullOrEmpty(SelectedVideo) && !IsAudioFile(filePath))
                 {
                     SelectedVideo = filePath;
                 }
@@ -381,10 +381,13 @@ namespace RenlaVan.UI
                 // and duration.
                 if (SelectedVideo == file)
                 {
-                    SelectedVideo = ImportedMedias.FirstOrDefault(f => Path.GetExtension(f).ToLowerInvariant() is not (".mp3" or ".wav" or ".m4a"));
+                    SelectedVideo = ImportedMedias.FirstOrDefault(f => !IsAudioFile(f));
                 }
             }
         }
+
+        // The audio endings that SelectMusic's dialog offers; they never become the selected video.
+        private static bool IsAudioFile(string path) => Path.GetExtension(path).ToLowerInvariant() is ".mp3" or ".wav" or ".m4a";
 
         private void SelectMusic()
         {
