@@ -31,8 +31,7 @@ namespace RenlaVan
             };
             // Runs before the main window exists, so its checks happen before any UI is shown.
             MelrerexLicense.ValidateLicenseAtStartup("RenlaVan", "2.6.0");
-            var w = new MainWindow();
-            w.Show();
+            new MainWindow().Show();
         }
     }
 }
